@@ -1,0 +1,32 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace FaxRetrievedll
+{
+    public class FaxRetImage
+    {
+        /// <summary>
+        /// Fetch fax details and save to file using the FaxRetriever class.
+        /// </summary>
+        public static async Task<bool> GetFaxDetailsAsync(string serverIP, string accessToken, string messageId, string filePath)
+        {
+            // Define a cancellation token for the operation
+            using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
+            {
+                try
+                {
+                    // Call the FaxRetriever method with the existing signature
+                    bool isSuccessful = await FaxRetriever.GetFaxDetailsAsync(serverIP, accessToken, messageId, cts.Token, filePath)
+                                                        .ConfigureAwait(false);
+                    return isSuccessful; // Return whether operation succeeded
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"🚨 Exception occurred: {ex.Message}");
+                    return false; // Return false on failure
+                }
+            }
+        }
+    }
+}

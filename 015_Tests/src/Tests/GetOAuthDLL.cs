@@ -1,0 +1,21 @@
+using System;
+using System.Threading.Tasks;
+using System.Net.Http;
+using System.Net.Http.Json;
+
+namespace GetOAuthDLL
+{
+    public class OAuthGetToken
+    {
+        public async Task<string> GetTokenAsync(string clientId, string clientSecret)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                var requestData = new { clientId, clientSecret };
+                var response = await httpClient.PostAsJsonAsync("/Api/User/GetToken", requestData);
+                var result = await response.Content.ReadAsStringAsync();
+                return result;
+            }
+        }
+    }
+}
