@@ -22,8 +22,8 @@ namespace AllIn1
 
         private static readonly List<ServerConfig> Servers = new()
         {
-            new ServerConfig("http://10.20.50.113", "YOUR_CLIENT_ID_1", "YOUR_CLIENT_SECRET_1"),
-            new ServerConfig("https://10.20.50.119", "YOUR_CLIENT_ID_2", "YOUR_CLIENT_SECRET_2")
+            new ServerConfig(Environment.GetEnvironmentVariable("FAX_SERVER_1") ?? "http://10.20.50.113", "YOUR_CLIENT_ID_1", "YOUR_CLIENT_SECRET_1"),
+            new ServerConfig(Environment.GetEnvironmentVariable("FAX_SERVER_2") ?? "https://10.20.50.119", "YOUR_CLIENT_ID_2", "YOUR_CLIENT_SECRET_2")
         };
 
         private const int StatusPollIntervalMs = 10000;
