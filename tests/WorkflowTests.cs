@@ -55,6 +55,7 @@ namespace BackEnd.Tests
         public async Task AnUnknownMessageIdIsRefused()
         {
             var token = await new OAuthGetToken(_server.Url).GetTokenAsync("YOUR_CLIENT_ID_1", "YOUR_CLIENT_SECRET_1");
+            Assert.NotNull(token);
             Assert.Null(await FaxDetails.GetFaxDetailsAsync(_server.Url, token, "unknown"));
             Assert.False(await FaxRetImage.GetFaxDetailsAsync(_server.Url, token, "unknown", Path.GetTempFileName()));
         }
