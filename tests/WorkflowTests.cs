@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using FaxRetrieveDLL;
 using FaxStatDLL;
 using GetOAuthDLL;
@@ -58,6 +60,23 @@ namespace BackEnd.Tests
             Assert.NotNull(token);
             Assert.Null(await FaxDetails.GetFaxDetailsAsync(_server.Url, token, "unknown"));
             Assert.False(await FaxRetImage.GetFaxDetailsAsync(_server.Url, token, "unknown", Path.GetTempFileName()));
+        }
+
+        [Fact]
+        public async Task DetailsWithNoTransactionYetAreStillReturned()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var details = FaxDetails.GetFaxDetailsAsync(url, "token", "queued");
+            var context = await listener.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync("{\"data\":{\"transactions\":[]}}"u8.ToArray());
+            context.Response.Close();
+            Assert.NotNull(await details);
         }
     }
 }

@@ -173,7 +173,7 @@ namespace AllIn1
                     throw new InvalidOperationException("Failed to retrieve fax status.");
                 }
 
-                string? status = faxStatus["data"]?["transactions"]?[0]?["transactionStatusDef"]?.ToString() ?? "Unknown";
+                string? status = faxStatus["data"]?["transactions"]?.FirstOrDefault()?["transactionStatusDef"]?.ToString() ?? "Unknown";
                 Logger.Info($"Fax status: {status} (Attempt {attempt + 1})");
                 Console.WriteLine($"    Message Status: {status} ({DateTime.Now:yyyy-MM-dd HH:mm:ss})");
 

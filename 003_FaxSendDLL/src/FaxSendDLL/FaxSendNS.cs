@@ -34,7 +34,7 @@ namespace FaxSendDLL
                     notifyOnCompletion = true,
                     attachments = Array.Empty<object>(),
                     recipients = new[] { new { name = "Recipient One", faxNumber = recipientFaxNumber, isActive = true, company = "" } },
-                    coverPages = new[] { new { name = "Default CoverPage", path = "", isDefault = true } },
+                    coverPages = new[] { new { name = cpName ?? "Default CoverPage", path = cpPath ?? "", isDefault = true } },
                     schedules = Array.Empty<object>()
                 }
             };

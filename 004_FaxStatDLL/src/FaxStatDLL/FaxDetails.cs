@@ -77,7 +77,7 @@ namespace FaxStatDLL
                     Logger.Info($"Fax details retrieved successfully. Status: {faxStatusResponse.StatusCode}, Content length: {faxStatusResponse.Content.Length}");
 
                     // Log the fax agent attempts
-                    var attempts = faxResponse["data"]?["transactions"]?[0]?["attempts"] ?? new JArray();
+                    var attempts = faxResponse["data"]?["transactions"]?.FirstOrDefault()?["attempts"] ?? new JArray();
                     foreach (var attempt in attempts)
                     {
                         Logger.Debug($"Fax attempt: AgentID={attempt["faxAgentID"]}, AttemptNo={attempt["attemptNo"]}, TransmitStatus={attempt["transmitStatusDef"]}");

@@ -139,7 +139,7 @@ namespace AllIn1
             try
             {
                 var result = await FaxSend.SendFaxAsync(baseUrl, oauthToken, recipientFaxNumber);
-                return result["MessageID"].ToObject<JObject>();
+                return result["MessageID"] is JValue ? result : result["MessageID"].ToObject<JObject>();
             }
             catch (Exception ex)
             {

@@ -13,7 +13,7 @@ namespace FaxStatDLL
             // Create RestClient
             var options = new RestClientOptions($"https://{serverIp}")
             {
-                RemoteCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true
+                RemoteCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None
             };
             var client = new RestClient(options);
 

@@ -34,7 +34,7 @@ namespace FaxUploadDocDLL
                 form.Add(stringContent);
                 form.Add(fileContent);
 
-                string url = $"http://{serverIp}/fax/upload_doc";
+                string url = $"https://{serverIp}/fax/upload_doc";
 
                 HttpResponseMessage response = await httpClient.PostAsync(url, form);
 

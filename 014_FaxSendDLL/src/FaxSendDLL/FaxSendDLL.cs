@@ -14,7 +14,7 @@ namespace FaxSendDLL
             try
             {
                 var client = new RestClient($"http://{serverIp}:4195/efolder/api/efolder/Transaction/SubmitFaxTransaction");
-                var request = new RestRequest();
+                var request = new RestRequest { Method = Method.Post };
 
                 // Add authorization header
                 request.AddHeader("Authorization", $"Bearer {accessToken}");
@@ -56,11 +56,11 @@ namespace FaxSendDLL
                 request.AddQueryParameter("cpName", cpName);
 
                 // Execute the request once
-                RestResponse<JObject> response = await client.ExecuteAsync<JObject>(request);
+                RestResponse response = await client.ExecuteAsync(request);
 
                 if (response.IsSuccessful)
                 {
-                    return response.Data ?? new JObject { ["message"] = "Fax sent successfully, but no response data was received." };
+                    return !string.IsNullOrEmpty(response.Content) ? JObject.Parse(response.Content) : new JObject { ["message"] = "Fax sent successfully, but no response data was received." };
                 }
                 else
                 {

@@ -7,9 +7,16 @@ namespace GetOAuthDLL
 {
     public class OAuthGetToken
     {
+        private readonly string _baseUrl;
+
+        public OAuthGetToken(string baseUrl)
+        {
+            _baseUrl = baseUrl;
+        }
+
         public async Task<string> GetTokenAsync(string clientId, string clientSecret)
         {
-            using (var httpClient = new HttpClient())
+            using (var httpClient = new HttpClient { BaseAddress = new Uri(_baseUrl) })
             {
                 var requestData = new { clientId, clientSecret };
                 var response = await httpClient.PostAsJsonAsync("/Api/User/GetToken", requestData);
