@@ -67,10 +67,7 @@ namespace GalviTix
 
                 if (response.IsSuccessful)
                 {
-                    
-                    var responseObj = JObject.Parse(response.Content);
-
-                    return responseObj;
+                    return JObject.Parse(response.Content);
                 }
                 else
                 {

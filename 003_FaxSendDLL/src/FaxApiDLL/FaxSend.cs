@@ -66,8 +66,7 @@ namespace GalviTix
                 var faxResponse = await client.ExecuteAsync(request);
                 if (faxResponse.IsSuccessful && !string.IsNullOrEmpty(faxResponse.Content))
                 {
-                    var faxResponseObj = JObject.Parse(faxResponse.Content);
-                    return faxResponseObj;
+                    return JObject.Parse(faxResponse.Content);
                 }
                 else
                 {

@@ -44,8 +44,7 @@ namespace FaxUploadDocDLL
             }
 
             // JSONをパース
-            JObject faxUploadDocJSON = JObject.Parse(result);
-            return faxUploadDocJSON;
+            return JObject.Parse(result);
         }
     }
 }

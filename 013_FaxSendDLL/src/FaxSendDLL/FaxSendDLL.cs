@@ -42,9 +42,7 @@ namespace FaxSendDLL
             response.EnsureSuccessStatusCode();        
 
             var resString = await response.Content.ReadAsStringAsync();
-            var customRes = JsonConvert.DeserializeObject<JObject>(resString);
-
-            return customRes;
+            return JsonConvert.DeserializeObject<JObject>(resString);
         }
     }
 }

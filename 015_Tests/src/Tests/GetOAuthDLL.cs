@@ -20,8 +20,7 @@ namespace GetOAuthDLL
             {
                 var requestData = new { clientId, clientSecret };
                 var response = await httpClient.PostAsJsonAsync("/Api/User/GetToken", requestData);
-                var result = await response.Content.ReadAsStringAsync();
-                return result;
+                return await response.Content.ReadAsStringAsync();
             }
         }
     }

@@ -17,9 +17,8 @@ namespace FaxRetrievedll
                 try
                 {
                     // Call the FaxRetriever method with the existing signature
-                    bool isSuccessful = await FaxRetriever.GetFaxDetailsAsync(serverIP, accessToken, messageId, cts.Token, filePath)
+                    return await FaxRetriever.GetFaxDetailsAsync(serverIP, accessToken, messageId, cts.Token, filePath)
                                                         .ConfigureAwait(false);
-                    return isSuccessful; // Return whether operation succeeded
                 }
                 catch (Exception ex)
                 {
