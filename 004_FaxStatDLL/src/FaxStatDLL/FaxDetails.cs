@@ -1,3 +1,4 @@
+using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
@@ -87,12 +88,12 @@ namespace FaxStatDLL
                 else
                 {
                     Logger.Warn($"Fax details request failed. Status: {faxStatusResponse.StatusCode}");
-                    switch ((int)faxStatusResponse.StatusCode)
+                    switch (faxStatusResponse.StatusCode)
                     {
-                        case 404:
+                        case HttpStatusCode.NotFound:
                             Logger.Error("Fax not found for the provided Message ID");
                             break;
-                        case 500:
+                        case HttpStatusCode.InternalServerError:
                             Logger.Error("Server error occurred");
                             break;
                         default:

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using RestSharp;
 using Newtonsoft.Json;
@@ -195,7 +196,7 @@ namespace AllIn1
                 var response = await client.ExecuteAsync(request);
                 Console.ReadKey();
 
-                if (response.StatusCode.ToString() != "OK")
+                if (response.StatusCode != HttpStatusCode.OK)
                 {
                     Console.WriteLine($"Error retrieving message status: {response.StatusCode}");
                     return false;
