@@ -164,13 +164,13 @@ namespace AllIn1
             
             Console.WriteLine($"Checking status for message ID: {messageId}");
 
-            Boolean flag = true;
-            while (flag)
+            bool pending = true;
+            while (pending)
             {
                 // Check status with specific message ID
-                bool status = await GetMessageDetailsAsync(baseUrl, oauthToken, messageId);
+                bool sent = await GetMessageDetailsAsync(baseUrl, oauthToken, messageId);
 
-                if (status) flag = false;
+                if (sent) pending = false;
                 await Task.Delay(1000);
             }
         }
