@@ -55,7 +55,7 @@ namespace FaxSendDLL
                 request.AddQueryParameter("cpPath", cpPath);
                 request.AddQueryParameter("cpName", cpName);
 
-                // Execute the request once
+                // Execute the request
                 RestResponse response = await client.ExecuteAsync(request);
 
                 if (response.IsSuccessful)

@@ -31,7 +31,7 @@ namespace GetOAuthDLL
                 return null;
             }
 
-            // ✅ Reuse cached token if still valid
+            // Reuse cached token if still valid
             if (!string.IsNullOrEmpty(_cachedToken) && DateTime.UtcNow < _tokenExpiration)
             {
                 Logger.Info("🔄 Reusing cached access token.");
@@ -101,7 +101,7 @@ namespace GetOAuthDLL
                     int.TryParse(expiresInValue, out expiresInSeconds);
                 }
 
-                // ✅ Cache the token and expiration
+                // Cache the token and expiration
                 _cachedToken = token;
                 _tokenExpiration = DateTime.UtcNow.AddSeconds(expiresInSeconds - 60); // Subtract 60s for safety buffer
                 Logger.Info("Access token retrieved and cached.");

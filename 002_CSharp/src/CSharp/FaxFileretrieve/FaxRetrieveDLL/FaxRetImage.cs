@@ -16,7 +16,7 @@ namespace FaxRetrievedll
             {
                 try
                 {
-                    // Call the FaxRetriever method with the existing signature
+                    // Call the FaxRetriever method
                     return await FaxRetriever.GetFaxDetailsAsync(serverIP, accessToken, messageId, cts.Token, filePath)
                                                         .ConfigureAwait(false);
                 }
